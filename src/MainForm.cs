@@ -64,7 +64,7 @@ namespace dalteno
         private void MainForm_Load(object sender, EventArgs e)
         {
             // Sets the grey placeholder text shown in the empty password box.
-            SendMessage(txtPassword.Handle, EM_SETCUEBANNER, IntPtr.Zero, "Sifre");
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) SendMessage(txtPassword.Handle, EM_SETCUEBANNER, IntPtr.Zero, "Sifre");
             // While this is true, settings_Changed ignores the CheckedChanged events that come
             // from loading the stored values, so nothing is saved back.
             _loading = true;
@@ -156,10 +156,10 @@ namespace dalteno
             {
                 pnlLock.Visible = false;
                 tabs.Visible = true;
-                ShowInTaskbar = true;
                 ClientSize = new Size(940, 620);
                 MinimumSize = new Size(780, 560);
                 CenterToScreen();
+                ShowInTaskbar = true;
             }
             else
             {
