@@ -134,10 +134,9 @@ namespace dalteno.Tests
         }
 
         /// <summary>
-        /// Answers the next modal message box with the given result from a timer on this thread
-        /// and returns its text through the callback.
+        /// Answers the next modal message box with the given result from a timer on this thread.
         /// </summary>
-        public static void AnswerNextDialog(DialogResult answer, Action<string> seen = null)
+        public static void AnswerNextDialog(DialogResult answer)
         {
             var existing = Application.OpenForms.Cast<Form>().ToList();
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
@@ -147,7 +146,6 @@ namespace dalteno.Tests
                 if (dialog == null) return;
                 timer.Stop();
                 timer.Dispose();
-                seen?.Invoke(string.Join(" ", dialog.Controls.Cast<Control>().Select(c => c.Text)));
                 dialog.DialogResult = answer;
             };
             timer.Start();
