@@ -47,7 +47,7 @@ namespace dalteno.Tests
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            ready.WaitOne();
+            if (!ready.WaitOne(60000)) throw new InvalidOperationException("No UI thread: is DISPLAY an X server?");
             return control;
         }
 
@@ -85,7 +85,7 @@ namespace dalteno.Tests
         {
             var uri = new Uri(url);
             byte[] content = Encoding.UTF8.GetBytes(body ?? "");
-            using (var client = new TcpClient(uri.Host, uri.Port))
+            using (var client = new TcpClient(uri.Host, uri.Port) { ReceiveTimeout = 60000 })
             using (NetworkStream stream = client.GetStream())
             using (var all = new MemoryStream())
             {
