@@ -36,11 +36,6 @@ namespace dalteno.Tests
             });
         }
 
-        private static T Get<T>(MainForm form, string name)
-        {
-            return Field<T>(form, name);
-        }
-
         private static void Click(MainForm form, string handler)
         {
             Call(form, handler, form, EventArgs.Empty);
@@ -63,7 +58,7 @@ namespace dalteno.Tests
             WithForm(true, (form, port, folder) =>
                 Assert.Equal(200, Send("GET", "http://127.0.0.1:" + port + "/status").Status));
             WithForm(false, (form, port, folder) =>
-                Assert.False(Get<HttpServer>(form, "_server").IsRunning));
+                Assert.False(Field<HttpServer>(form, "_server").IsRunning));
         }
 
         [Fact]
@@ -77,10 +72,10 @@ namespace dalteno.Tests
                 form.Close();
                 Assert.True(PumpUntil(() => !form.Visible));
                 Assert.Equal(FormWindowState.Minimized, form.WindowState);
-                Assert.True(Get<HttpServer>(form, "_server").IsRunning);
+                Assert.True(Field<HttpServer>(form, "_server").IsRunning);
 
                 Click(form, "trayExit_Click");
-                Assert.False(Get<HttpServer>(form, "_server").IsRunning);
+                Assert.False(Field<HttpServer>(form, "_server").IsRunning);
                 Assert.ThrowsAny<System.Net.Sockets.SocketException>(() => Send("GET", "http://127.0.0.1:" + port + "/status"));
             });
         }
@@ -92,16 +87,16 @@ namespace dalteno.Tests
             {
                 Click(form, "trayShow_Click");
                 Click(form, "btnShowLogin_Click");
-                var password = Get<TextBox>(form, "txtPassword");
+                var password = Field<TextBox>(form, "txtPassword");
                 password.Text = "yanlis";
                 Click(form, "btnUnlock_Click");
-                Assert.Equal("Yanlis sifre!", Get<Label>(form, "lblLockError").Text);
-                Assert.False(Get<TabControl>(form, "tabs").Visible);
+                Assert.Equal("Yanlis sifre!", Field<Label>(form, "lblLockError").Text);
+                Assert.False(Field<TabControl>(form, "tabs").Visible);
 
                 password.Text = (string)typeof(MainForm).GetField("UnlockPassword", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
                 Click(form, "btnUnlock_Click");
-                Assert.True(Get<TabControl>(form, "tabs").Visible);
-                Assert.False(Get<Panel>(form, "pnlLock").Visible);
+                Assert.True(Field<TabControl>(form, "tabs").Visible);
+                Assert.False(Field<Panel>(form, "pnlLock").Visible);
                 Assert.Equal(new Size(940, 620), form.ClientSize);
             });
         }
@@ -112,19 +107,19 @@ namespace dalteno.Tests
             WithForm(true, (form, port, folder) =>
             {
                 Click(form, "btnStop_Click");
-                Assert.Equal("Durum: Durduruldu", Get<Label>(form, "lblStatus").Text);
-                Assert.Equal("Adres: -", Get<Label>(form, "lblUrl").Text);
+                Assert.Equal("Durum: Durduruldu", Field<Label>(form, "lblStatus").Text);
+                Assert.Equal("Adres: -", Field<Label>(form, "lblUrl").Text);
 
                 int other = FreePort();
-                Get<NumericUpDown>(form, "numPort").Value = other;
+                Field<NumericUpDown>(form, "numPort").Value = other;
                 Click(form, "btnStart_Click");
-                Assert.Equal("Durum: Calisiyor", Get<Label>(form, "lblStatus").Text);
-                Assert.Equal("Adres: http://localhost:" + other + "/", Get<Label>(form, "lblUrl").Text);
-                Assert.Contains(other.ToString(), Get<NotifyIcon>(form, "notifyIcon").Text);
+                Assert.Equal("Durum: Calisiyor", Field<Label>(form, "lblStatus").Text);
+                Assert.Equal("Adres: http://localhost:" + other + "/", Field<Label>(form, "lblUrl").Text);
+                Assert.Contains(other.ToString(), Field<NotifyIcon>(form, "notifyIcon").Text);
                 Assert.Equal(other, AppSettings.Load().Port);
                 Assert.Equal(200, Send("GET", "http://127.0.0.1:" + other + "/status").Status);
 
-                Get<CheckBox>(form, "chkStartMin").Checked = true;
+                Field<CheckBox>(form, "chkStartMin").Checked = true;
                 Assert.True(AppSettings.Load().StartMinimized);
             });
         }
@@ -135,11 +130,11 @@ namespace dalteno.Tests
             WithForm(false, (form, port, folder) =>
             {
                 Click(form, "btnRefreshPrinters_Click");
-                Get<ListBox>(form, "lstPrinters").SelectedItem = Queue;
+                Field<ListBox>(form, "lstPrinters").SelectedItem = Queue;
                 Click(form, "btnSetDefault_Click");
 
                 Assert.Equal(Queue, AppSettings.Load().DefaultPrinter);
-                Assert.Equal("Varsayilan yazici: " + Queue, Get<Label>(form, "lblDefaultPrinter").Text);
+                Assert.Equal("Varsayilan yazici: " + Queue, Field<Label>(form, "lblDefaultPrinter").Text);
             });
         }
 
@@ -148,11 +143,11 @@ namespace dalteno.Tests
         {
             WithForm(true, (form, port, folder) =>
             {
-                var list = Get<ListBox>(form, "lstTemplates");
+                var list = Field<ListBox>(form, "lstTemplates");
                 Send("POST", "http://127.0.0.1:" + port + "/templates", @"{""id"":""web"",""name"":""Web Sablon""}");
                 Assert.True(PumpUntil(() => list.Items.Count == 1));
                 Assert.Equal("Web Sablon", list.Items[0]);
-                Assert.NotNull(Get<PictureBox>(form, "picTemplatePreview").Image);
+                Assert.NotNull(Field<PictureBox>(form, "picTemplatePreview").Image);
 
                 AnswerNextDialog(DialogResult.Yes);
                 Click(form, "btnDeleteTemplate_Click");
@@ -169,11 +164,11 @@ namespace dalteno.Tests
                 SaveTemplate(folder);
                 Click(form, "btnRefreshPrinters_Click");
                 Click(form, "btnRefreshTemplates_Click");
-                var data = Get<TextBox>(form, "txtTestData");
+                var data = Field<TextBox>(form, "txtTestData");
                 Assert.Contains("\"ad\": \"ad\"", data.Text);
                 Assert.Contains("\"kod\": \"123456789012\"", data.Text);
 
-                var preview = Get<PictureBox>(form, "picTestPreview");
+                var preview = Field<PictureBox>(form, "picTestPreview");
                 Click(form, "btnPreview_Click");
                 Assert.NotNull(preview.Image);
 
@@ -184,9 +179,9 @@ namespace dalteno.Tests
                 Assert.Null(preview.Image);
 
                 data.Text = "{\"ad\":\"Elma\",\"kod\":\"42\"}";
-                Get<NumericUpDown>(form, "numCopies").Value = 2;
+                Field<NumericUpDown>(form, "numCopies").Value = 2;
                 Click(form, "btnPrint_Click");
-                var log = Get<TextBox>(form, "txtLog");
+                var log = Field<TextBox>(form, "txtLog");
                 Assert.True(PumpUntil(() => log.Text.Contains("Test baski: 'Urun' x2 -> " + Queue)), log.Text);
             });
         }
@@ -196,7 +191,7 @@ namespace dalteno.Tests
         {
             WithForm(false, (form, port, folder) =>
             {
-                var log = Get<TextBox>(form, "txtLog");
+                var log = Field<TextBox>(form, "txtLog");
                 Click(form, "btnRefreshTemplates_Click");
                 Assert.Matches(@"^\[\d\d:\d\d:\d\d\] Sablonlar yenilendi\.", log.Text);
 
