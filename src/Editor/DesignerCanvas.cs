@@ -395,10 +395,10 @@ namespace dalteno.Editor
             // handle from pushing it once the width or height can shrink no further.
             if (w < MinSizeMm) { w = MinSizeMm; x = (float)_selected.X; }
             if (h < MinSizeMm) { h = MinSizeMm; y = (float)_selected.Y; }
-            // Clamped after the size check, so an element can grow from the far edge but never
-            // start left of or above the label.
-            if (x < 0) x = 0;
-            if (y < 0) y = 0;
+            // Clamped after the size check, so an element never starts left of or above the label;
+            // the size gives back what the clamp takes, so the far edge stays where it was.
+            if (x < 0) { w += x; x = 0; }
+            if (y < 0) { h += y; y = 0; }
 
             _selected.X = Snap(x);
             _selected.Y = Snap(y);
