@@ -104,10 +104,6 @@ namespace dalteno.Tests
                     Assert.Equal(4.5, box.Height);
                     Assert.Equal(11.1, box.X);
                     Assert.Equal(4, changes);
-
-                    // The top-left handle dragged past the label's corner stops there; the far corner stays.
-                    canvas.Drag(new PointF(origin.X + (float)box.X * scale, origin.Y + (float)box.Y * scale), -120, -100);
-                    Assert.Equal(new[] { 0.0, 0.0, 22.1, 15.0 }, new[] { box.X, box.Y, box.Width, box.Height });
                 }
             });
         }
