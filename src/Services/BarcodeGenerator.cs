@@ -124,7 +124,7 @@ namespace dalteno.Services
                 for (int y = 0; y < height; y++)
                 {
                     IntPtr dest = bits.Scan0 + y * bits.Stride;
-                    System.Runtime.InteropServices.Marshal.Copy(pixelData.Pixels, y * bytesPerRow, dest, bytesPerRow);
+                    Marshal.Copy(pixelData.Pixels, y * bytesPerRow, dest, bytesPerRow);
                 }
             }
             finally

@@ -99,7 +99,6 @@ namespace dalteno.Services
             {
                 using (client)
                 using (var stream = client.GetStream())
-
                 {
                     var request = ReadRequest(stream);
                     if (request == null) return;
@@ -313,7 +312,6 @@ namespace dalteno.Services
         }
 
         private LabelTemplate ResolveTemplate(LabelTemplate inline, string id)
-
         {
             if (inline != null) return inline;
             return _templates.Get(id);
@@ -333,7 +331,7 @@ namespace dalteno.Services
         {
 
             // Baslik bolumu: bos satira (\r\n\r\n) kadar oku.
-            var headerBytes = new System.Collections.Generic.List<byte>(1024);
+            var headerBytes = new List<byte>(1024);
             int matched = 0;
             int b;
             while ((b = stream.ReadByte()) != -1)
